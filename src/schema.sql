@@ -1,0 +1,12 @@
+CREATE TABLE RightBrand (UserNo varchar(50) NOT NULL, Brand varchar(50) NOT NULL);
+CREATE TABLE RightSupply (UserNo varchar(50) NOT NULL, Supply_No varchar(50) NOT NULL);
+CREATE TABLE RightCompany (UserNo varchar(50) NOT NULL, Company_ID varchar(50) NOT NULL);
+CREATE TABLE RightCust (UserNo varchar(50) NOT NULL, Customer_ID varchar(50) NOT NULL);
+CREATE TABLE RightCustEdit (UserNo varchar(50) NOT NULL, Customer_ID varchar(50) NOT NULL);
+CREATE TABLE RightWare (UserNo varchar(50) NOT NULL, Warehouse_No varchar(50) NOT NULL);
+CREATE TABLE RightWareEdit (UserNo varchar(50) NOT NULL, Warehouse_No varchar(50) NOT NULL);
+CREATE TABLE RightCostAccount (UserNo varchar(50) NOT NULL, CostAccountNo varchar(50) NOT NULL);
+CREATE TABLE RightCostAccountEdit (UserNo varchar(50) NOT NULL, CostAccountNo varchar(50) NOT NULL);
+CREATE TABLE RightAdd (UserNo varchar(50) NOT NULL, ModuleID varchar(50) NOT NULL, AddNew bit NULL, Modify bit NULL, DeleteRec bit NULL, ReadRec bit NULL, Post bit NULL);
+CREATE TABLE [Right] (UserNo varchar(50) NOT NULL);
+CREATE TABLE UIModuleNet (ModuleID varchar(50) NOT NULL);
