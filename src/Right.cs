@@ -226,7 +226,7 @@ namespace Torvoza.Eip.DAL
             bool result;
             using (IDataReader dr = db.ExecuteReader(cmd))
             {
-                // No RightAdd row for this user and module means no right, before the prefixed
+                // No RightAdd row for this user and module means no right, before any prefixed
                 // fallback runs.
                 if (!dr.Read())
                 {
@@ -237,36 +237,43 @@ namespace Torvoza.Eip.DAL
                     switch (rightAction)
                     {
                         case RightAction.AddNew:
-                            result = Convert.ToBoolean(dr["AddNew"]);
+                            result = FlagToBoolean(dr["AddNew"]);
                             break;
                         case RightAction.Modify:
-                            result = Convert.ToBoolean(dr["Modify"]);
+                            result = FlagToBoolean(dr["Modify"]);
                             break;
                         case RightAction.DeleteRec:
-                            result = Convert.ToBoolean(dr["DeleteRec"]);
+                            result = FlagToBoolean(dr["DeleteRec"]);
                             break;
                         case RightAction.ReadRec:
-                            result = Convert.ToBoolean(dr["ReadRec"]);
+                            result = FlagToBoolean(dr["ReadRec"]);
                             break;
                         case RightAction.Post:
-                            result = Convert.ToBoolean(dr["Post"]);
+                            result = FlagToBoolean(dr["Post"]);
                             break;
                         default:
                             // None (or any value not listed) grants access when any one of the
-                            // five flags is set. A NULL column makes Convert.ToBoolean return
-                            // false, so NULL reads as no right.
-                            result = Convert.ToBoolean(dr["AddNew"]) || Convert.ToBoolean(dr["Modify"]) || Convert.ToBoolean(dr["DeleteRec"])
-                                || Convert.ToBoolean(dr["ReadRec"]) || Convert.ToBoolean(dr["Post"]);
+                            // five flags is set. A NULL column reads as false, as in every
+                            // case above, so NULL reads as no right.
+                            result = FlagToBoolean(dr["AddNew"]) || FlagToBoolean(dr["Modify"]) || FlagToBoolean(dr["DeleteRec"])
+                                || FlagToBoolean(dr["ReadRec"]) || FlagToBoolean(dr["Post"]);
                             break;
                     }
                 }
             }
-            // A false result retries once with "EIP_" prefixed; the prefixed ID starts with
-            // "EIP_", so the recursion stops after one extra query. isCompatible is only passed
-            // along and never changes the outcome.
-            if (!result && !moduleID.StartsWith("EIP_", StringComparison.OrdinalIgnoreCase))
+            // With isCompatible, a false result retries once with "EIP_" prefixed; the prefixed ID
+            // starts with "EIP_", so the recursion stops after one extra query.
+            if (!result && isCompatible && !moduleID.StartsWith("EIP_", StringComparison.OrdinalIgnoreCase))
                 result = IsHaveRight(userNo, "EIP_" + moduleID, rightAction, isCompatible);
             return result;
+        }
+
+        /// <summary>
+        /// 将权限标志转为布尔值, 数据库NULL视为无权限
+        /// </summary>
+        private static bool FlagToBoolean(object flag)
+        {
+            return !Convert.IsDBNull(flag) && Convert.ToBoolean(flag);
         }
 
         /// <summary>

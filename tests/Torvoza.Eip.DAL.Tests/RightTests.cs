@@ -96,6 +96,23 @@ namespace Torvoza.Eip.DAL.Tests
         }
 
         [Fact]
+        public void IsHaveRight_TriesTheEipModuleOnlyWhenCompatible()
+        {
+            Assert.False(Right.IsHaveRight("U1", "M2"));
+            Assert.False(Right.IsHaveRight("U1", "M2", Right.RightAction.AddNew, false));
+            Assert.True(Right.IsHaveRight("U1", "M2", Right.RightAction.AddNew, true));
+        }
+
+        [Fact]
+        public void IsHaveRight_ReadsNullFlagsAsNoRight()
+        {
+            foreach (Right.RightAction rightAction in Enum.GetValues<Right.RightAction>())
+            {
+                Assert.False(Right.IsHaveRight("U3", "M1", rightAction));
+            }
+        }
+
+        [Fact]
         public void GetRightData_ReturnsTheCellNullWithoutRowAndDBNullForNullCell()
         {
             Assert.Equal(0.5, Convert.ToDouble(Right.GetRightData("U1", "Discount")));
