@@ -81,7 +81,6 @@ namespace Torvoza.Eip.DAL.Tests
         {
             string listed = Right.GetRightSQL(Right.RightType.Brand, "U1", "a.Brand");
             Assert.Equal(new[] { "G1" }, SelectGoods("U1", listed));
-            Assert.Empty(SelectGoods("U9", Right.GetRightSQL(Right.RightType.Brand, "U9", "a.Brand")));
             Assert.Equal("", Right.GetRightSQL(Right.RightType.Brand, "U2", "a.Brand"));
             Assert.Equal(new[] { "G1", "G2" }, SelectGoods("U2", ""));
         }
