@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
 using System.IO;
 using Microsoft.Data.Sqlite;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 using Torvoza.Core;
 using Torvoza.Eip.DAL;
 using Xunit;
@@ -48,20 +51,15 @@ namespace Torvoza.Eip.DAL.Tests
 
         private static List<string> SelectGoods(string userNo, string rightSql)
         {
+            Database db = DatabaseService.NewDatabase();
+            DbCommand cmd = db.GetSqlStringCommand("SELECT Code FROM Goods a WHERE 1 = 1" + rightSql + " ORDER BY Code");
+            db.AddInParameter(cmd, "UserNo", DbType.AnsiString, userNo);
             List<string> codes = new List<string>();
-            using (SqliteConnection connection = new SqliteConnection(DatabaseService.ConnectionString))
+            using (IDataReader dr = db.ExecuteReader(cmd))
             {
-                connection.Open();
-                using (SqliteCommand command = new SqliteCommand("SELECT Code FROM Goods a WHERE 1 = 1" + rightSql + " ORDER BY Code", connection))
+                while (dr.Read())
                 {
-                    command.Parameters.AddWithValue("@UserNo", userNo);
-                    using (SqliteDataReader reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                        {
-                            codes.Add(reader.GetString(0));
-                        }
-                    }
+                    codes.Add(dr.GetString(0));
                 }
             }
             return codes;
