@@ -214,7 +214,6 @@ namespace Torvoza.Eip.DAL
         {
             Database db = DatabaseService.NewDatabase();
             StringBuilder sql = new StringBuilder();
-            sql.Clear();
             sql.AppendLine("SELECT AddNew, Modify, DeleteRec, ReadRec, Post");
             sql.AppendLine("FROM RightAdd");
             sql.AppendLine("WHERE UserNo = @UserNo");
@@ -286,7 +285,6 @@ namespace Torvoza.Eip.DAL
         {
             Database db = DatabaseService.NewDatabase();
             StringBuilder sql = new StringBuilder();
-            sql.Clear();
             // The column name is bracket-quoted with "]" doubled so fieldName is read as one
             // identifier; null becomes an empty name.
             sql.AppendLine("SELECT [" + (fieldName ?? "").Replace("]", "]]") + "]");
@@ -313,7 +311,6 @@ namespace Torvoza.Eip.DAL
         {
             Database db = DatabaseService.NewDatabase();
             StringBuilder sql = new StringBuilder();
-            sql.Clear();
             sql.AppendLine("SELECT 1");
             sql.AppendLine("FROM UIModuleNet");
             sql.AppendLine("WHERE ModuleID = @ModuleID");
