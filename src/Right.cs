@@ -89,11 +89,11 @@ namespace Torvoza.Eip.DAL
         /// <summary>
         /// 判断是否有全部权限
         /// </summary>
-        public static bool ExistsAllRight(Right.RightType rightType, string userNo)
+        public static bool ExistsAllRight(RightType rightType, string userNo)
         {
             string rightTable = "";
             string rightField = "";
-            Right.ReadRightInfo(rightType, ref rightTable, ref rightField);
+            ReadRightInfo(rightType, ref rightTable, ref rightField);
 
             Database db = DatabaseService.NewDatabase();
             // Full rights are stored as a row whose right column holds the literal '全部', not as a
@@ -107,15 +107,15 @@ namespace Torvoza.Eip.DAL
         /// <summary>
         /// 取得权限的SQL语句
         /// </summary>
-        public static string  GetRightSQL(Right.RightType rightType, string userNo, string fieldName)
+        public static string GetRightSQL(RightType rightType, string userNo, string fieldName)
         {
             string rightTable = "";
             string rightField = "";
-            Right.ReadRightInfo(rightType, ref rightTable, ref rightField);
+            ReadRightInfo(rightType, ref rightTable, ref rightField);
 
             // A user with the '全部' row gets an empty string, so callers must accept "" and apply
             // no filter.
-            if (Right.ExistsAllRight(rightType, userNo))
+            if (ExistsAllRight(rightType, userNo))
             {
                 return "";
             }
@@ -136,7 +136,7 @@ namespace Torvoza.Eip.DAL
         /// refs unchanged, so callers' empty defaults would yield "[]" names and a failing query.
         /// Edit types share the key column of their read type but use a separate table.
         /// </summary>
-        private static void ReadRightInfo(Right.RightType rightType, ref string rightTable, ref string rightField)
+        private static void ReadRightInfo(RightType rightType, ref string rightTable, ref string rightField)
         {
             switch (rightType)
             {
